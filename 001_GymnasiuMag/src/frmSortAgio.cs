@@ -211,9 +211,9 @@ namespace GymnasiuMag
                     int y = dtMem1.Rows.Count - 1;
                     // Only the last (ShowCase count - GetShow count) rows of the category list are
                     // added, walking from the end. Example: 10 categories and 7 saved discounts
-                    // give x = 3 and y = 9, so rows 9, 8, ..., 3 are added. This relies on the
+                    // give x = 3 and y = 9, so rows 9, 8 and 7 are added. This relies on the
                     // missing categories being the trailing rows of the ShowCase result.
-                    for (int i = y; i >= x; i--)
+                    for (int i = y; i > y - x; i--)
                     {
                         dBAccess.CallProc("UP_SortAgio_ADD", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString(), dtMem1.Rows[i]["类别代码"].ToString(), dtMem1.Rows[i]["商品类别名称"].ToString(), dtMem1.Rows[i]["分类折扣"].ToString());
                         // Re-reading after each insert keeps dtMem in step with the database, so
@@ -270,7 +270,7 @@ namespace GymnasiuMag
             {
                 int x = dtMem1.Rows.Count - dtMem.Rows.Count;
                 int y = dtMem1.Rows.Count - 1;
-                for (int i = y; i >= x; i--)
+                for (int i = y; i > y - x; i--)
                 {
                     dBAccess.CallProc("UP_SortAgio_ADD", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString(), dtMem1.Rows[i]["类别代码"].ToString(), dtMem1.Rows[i]["商品类别名称"].ToString(), dtMem1.Rows[i]["分类折扣"].ToString());
                     dtMem = dBAccess.CallProc("UP_SortAgio_GetShow", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString());
