@@ -176,8 +176,16 @@ namespace SqlServerStandIn
             }
             else if (name.EndsWith("sp_procedure_params_100_managed]") || name.EndsWith("sp_procedure_params_100_managed"))
             {
-                ok = true;
-                DescribeParameters(Regex.Replace(Convert.ToString(args["@procedure_name"]), @"[\[\]]|^dbo\.", ""), reply);
+                try
+                {
+                    DescribeParameters(Regex.Replace(Convert.ToString(args["@procedure_name"]), @"[\[\]]|^dbo\.", ""), reply);
+                    ok = true;
+                }
+                catch (NotSupportedException e)
+                {
+                    reply.Error(e.Message);
+                    return;
+                }
             }
             else
             {
