@@ -237,10 +237,8 @@ namespace SqlServerStandIn
         // SQL Server type name -> SqlDbType and OLE DB type numbers.
         private static readonly Dictionary<string, short[]> TypeNumbers = new Dictionary<string, short[]>(StringComparer.OrdinalIgnoreCase)
         {
-            { "int", new short[] { 8, 3 } }, { "bigint", new short[] { 0, 20 } }, { "bit", new short[] { 2, 11 } },
-            { "float", new short[] { 6, 5 } }, { "real", new short[] { 13, 4 } }, { "datetime", new short[] { 4, 135 } },
-            { "nvarchar", new short[] { 12, 130 } }, { "sysname", new short[] { 12, 130 } }, { "nchar", new short[] { 10, 130 } },
-            { "varchar", new short[] { 22, 129 } }, { "char", new short[] { 3, 129 } },
+            { "int", new short[] { 8, 3 } }, { "bit", new short[] { 2, 11 } },
+            { "float", new short[] { 6, 5 } }, { "nvarchar", new short[] { 12, 130 } },
         };
 
         private static object[] ParamRow(string name, short direction, string type, int? length)
@@ -248,13 +246,7 @@ namespace SqlServerStandIn
             short[] numbers;
             if (!TypeNumbers.TryGetValue(type, out numbers))
                 throw new NotSupportedException("The SQL Server stand-in has no parameter type " + type + ".");
-            if (type == "sysname")
-            {
-                type = "nvarchar";
-                length = 128;
-            }
-            bool text = type.EndsWith("char");
-            return new object[] { name, direction, numbers[0], numbers[1], type, text ? (object)length : null, null, null };
+            return new object[] { name, direction, numbers[0], numbers[1], type, type == "nvarchar" ? (object)length : null, null, null };
         }
 
         /// <summary>Runs one batch: records CREATE PROC, otherwise hands the SQL to SQLite and writes
@@ -265,14 +257,14 @@ namespace SqlServerStandIn
             if (create.Success)
             {
                 Procedure proc = new Procedure { Name = create.Groups[1].Value, Body = create.Groups[3].Value };
-                foreach (Match p in Regex.Matches(create.Groups[2].Value, @"@(\w+)\s+(\w+)(?:\s*\(\s*(\d+|max)\s*\))?(?:\s*=\s*('(?:[^']|'')*'|[-\w.]+))?", RegexOptions.IgnoreCase))
+                foreach (Match p in Regex.Matches(create.Groups[2].Value, @"@(\w+)\s+(\w+)(?:\s*\(\s*(\d+)\s*\))?(?:\s*=\s*('(?:[^']|'')*'|[-\w.]+))?", RegexOptions.IgnoreCase))
                 {
                     string def = p.Groups[4].Value;
                     proc.Params.Add(new ProcParam
                     {
                         Name = p.Groups[1].Value,
                         Type = p.Groups[2].Value.ToLowerInvariant(),
-                        Length = p.Groups[3].Value == "" ? 1 : p.Groups[3].Value.ToLower() == "max" ? -1 : int.Parse(p.Groups[3].Value),
+                        Length = p.Groups[3].Value == "" ? 1 : int.Parse(p.Groups[3].Value),
                         Default = def == "" || def.ToLower() == "null" ? null : def.StartsWith("'") ? def.Substring(1, def.Length - 2).Replace("''", "'") : (object)def
                     });
                 }

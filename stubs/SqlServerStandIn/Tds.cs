@@ -228,24 +228,11 @@ namespace SqlServerStandIn
                     value = f == 0 ? null : f == 4 ? BitConverter.ToSingle(data, pos) : (object)BitConverter.ToDouble(data, pos);
                     pos += f;
                     break;
-                case 0x6F: // DATETIMN
-                    U8();
-                    int d = U8();
-                    if (d == 8)
-                        value = new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(data, pos)).AddMilliseconds(BitConverter.ToUInt32(data, pos + 4) * 10 / 3.0).ToString("yyyy-MM-dd HH:mm:ss.fff");
-                    else if (d == 4)
-                        value = new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(data, pos)).AddMinutes(BitConverter.ToUInt16(data, pos + 2)).ToString("yyyy-MM-dd HH:mm:ss.fff");
-                    pos += d;
-                    break;
                 case 0xE7: // NVARCHAR
-                case 0xEF: // NCHAR
-                case 0xA7: // VARCHAR
-                case 0xAF: // CHAR
                     int max = U16();
                     pos += 5;
-                    Encoding encoding = type == 0xE7 || type == 0xEF ? Encoding.Unicode : Encoding.GetEncoding(28591);
                     byte[] bytes = max == 0xFFFF ? Plp() : Short();
-                    value = bytes == null ? null : encoding.GetString(bytes);
+                    value = bytes == null ? null : Encoding.Unicode.GetString(bytes);
                     break;
                 default:
                     throw new NotSupportedException("The SQL Server stand-in does not take parameters of TDS type 0x" + type.ToString("X2") + ".");
