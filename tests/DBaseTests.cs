@@ -27,10 +27,11 @@ namespace Tests
         [Fact]
         public void TooFewValuesFailBeforeTheProcedureRuns()
         {
-            string connection = Helpers.NewDatabase();
-            Assert.Throws<IndexOutOfRangeException>(() => new DBase(connection).ExecProcedure("UP_SortAgio_ADD", new string[] { "金卡", "01" }));
-            Assert.Throws<IndexOutOfRangeException>(() => new DBase(connection).TransferProc("UP_SortAgio_GetShow", new string[0]));
-            Assert.Equal(0, new DBase(connection).ExecQuery("select * from SortAgio").Rows.Count);
+            // One instance throughout: a failed call must leave its connection closed for the next.
+            DBase db = new DBase(Helpers.NewDatabase());
+            Assert.Throws<IndexOutOfRangeException>(() => db.ExecProcedure("UP_SortAgio_ADD", new string[] { "金卡", "01" }));
+            Assert.Throws<IndexOutOfRangeException>(() => db.TransferProc("UP_SortAgio_GetShow", new string[0]));
+            Assert.Equal(0, db.ExecQuery("select * from SortAgio").Rows.Count);
         }
 
         [Fact]
@@ -38,6 +39,7 @@ namespace Tests
         {
             DBase db = new DBase(Helpers.NewDatabase());
             Assert.Throws<System.Data.SqlClient.SqlException>(() => db.ExecQuery("select * from nosuchtable"));
+            Assert.Equal(0, db.ExecQuery("select * from SortAgio").Rows.Count);
         }
     }
 }

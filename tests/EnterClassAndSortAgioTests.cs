@@ -30,12 +30,22 @@ namespace Tests
                 Assert.Equal(2, lesson.Items.Count);
                 lesson.SelectedIndex = 1;
                 Assert.Equal("2", Find<TextBox>(form, "txtempnum").Text);
-                Find<TextBox>(form, "txtremark").Text = "晨课";
+                Find<TextBox>(form, "txtremark").Text = "Tom's 晨课";
                 Assert.Equal(new[] { "教练张教练可以上课了！" }, WithDialogs(() => Find<Button>(form, "btnsure").PerformClick()));
                 var rows = Query("select jiaolian, classname, classhours, empnum, remark from jlenterclass").Rows;
                 Assert.Equal(1, rows.Count);
-                Assert.Equal(new object[] { "张教练", "瑜伽", 1, 2, "晨课" }, rows[0].ItemArray);
+                Assert.Equal(new object[] { "张教练", "瑜伽", 1, 2, "Tom's 晨课" }, rows[0].ItemArray);
 
+                Find<TextBox>(form, "txtclassnum").Text = "一节";
+                Assert.Equal(new[] { "课时数必须是整数！" }, WithDialogs(() => Find<Button>(form, "btnsure").PerformClick()));
+                Assert.Equal(1, Query("select * from jlenterclass").Rows.Count);
+
+                // Another coach puts his own class in the box, and its count with it.
+                coach.SelectedIndex = 1;
+                Assert.Equal("单车", lesson.Text);
+                Assert.Equal("0", Find<TextBox>(form, "txtempnum").Text);
+
+                coach.SelectedIndex = 0;
                 lesson.SelectedIndex = 0;
                 Assert.Equal("0", Find<TextBox>(form, "txtempnum").Text);
                 Assert.Equal(new[] { "今天没人来上搏击课" }, WithDialogs(() => Find<Button>(form, "btnsure").PerformClick()));
@@ -73,12 +83,14 @@ namespace Tests
         [Fact]
         public void FrmSortAgioAddsOnlyTheMissingCategories()
         {
-            NewDatabase(CardTypes + "insert into SortAgio values ('金卡','01','饮料',7.0)");
+            NewDatabase(CardTypes + "insert into SortAgio values ('金卡','01','饮料',7.0), ('银卡','01','饮料',9.0)");
             using (frmSortAgio form = new frmSortAgio())
             {
                 form.Show();
                 Assert.Equal("01 02 03", SavedCategories("金卡"));
-                Assert.Equal(7.0, Query("select SortAgio from SortAgio where SortID='01'").Rows[0][0]);
+                Assert.Equal(7.0, Query("select SortAgio from SortAgio where SortID='01' and CardTypeName='金卡'").Rows[0][0]);
+                Find<ComboBox>(form, "comboBox1").SelectedIndex = 1;
+                Assert.Equal("01 02 03", SavedCategories("银卡"));
             }
         }
 
@@ -100,6 +112,18 @@ namespace Tests
                 });
                 Assert.Equal(6.5, grid[0, 3]);
                 Assert.Equal(8.5, grid[1, 3]);
+            }
+        }
+
+        [Fact]
+        public void ADoubleClickWithNoCardTypesOpensNothing()
+        {
+            NewDatabase();
+            using (frmSortAgio form = new frmSortAgio())
+            {
+                form.Show();
+                MethodInfo doubleClick = typeof(frmSortAgio).GetMethod("dataGrid1_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.Empty(WithDialogs(() => doubleClick.Invoke(form, new object[] { Find<DataGrid>(form, "dataGrid1"), EventArgs.Empty })));
             }
         }
 

@@ -82,5 +82,28 @@ namespace Tests
             Assert.Equal("still here", Receive(second));
             Reset(second);
         }
+
+        [Fact]
+        public void AClientThatClosesNormallyLeavesTheServerIdle()
+        {
+            Socket client = Connect();
+            client.Shutdown(SocketShutdown.Both);
+            client.Close();
+            Thread.Sleep(500);
+            TimeSpan before = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
+            Thread.Sleep(1000);
+            Assert.True(System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - before < TimeSpan.FromMilliseconds(300));
+        }
+
+        [Fact]
+        public void StartThrowsOnATakenPortAndAcceptingOutlivesAFailingHandler()
+        {
+            Assert.Throws<SocketException>(() => new SocketStart().Start());
+
+            server.mOnConnected += (sender, e) => { throw new InvalidOperationException("handler failed"); };
+            Reset(Connect());
+            Reset(Connect());
+            Assert.Equal(2, server.ClientNum);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Data;
+using System.Data.SqlClient;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -274,23 +275,23 @@ namespace GymnasiuMag
             }
             else
             {
-                string comm = string.Concat(new object[]
+                int classhours;
+                if (!int.TryParse(this.txtclassnum.Text.Trim(), out classhours))
                 {
-                    "insert into jlenterclass values('",
-                    this.cbjl.Text.Trim(),
-                    "','",
-                    this.cbclass.Text.Trim(),
-                    "','",
-                    this.dateTimePicker1.Text,
-                    "',",
-                    Convert.ToInt32(this.txtclassnum.Text.Trim()),
-                    ",",
-                    Convert.ToInt32(this.txtempnum.Text.Trim()),
-                    ",'",
-                    this.txtremark.Text.Trim(),
-                    "')"
-                });
-                bool flag2 = DBHelper.ExecuteNonQuery(CommandType.Text, comm, null);
+                    MessageBox.Show("课时数必须是整数！");
+                    return;
+                }
+                string comm = "insert into jlenterclass values(@jiaolian,@classname,@enterdate,@classhours,@empnum,@remark)";
+                SqlParameter[] parms = new SqlParameter[]
+                {
+                    new SqlParameter("@jiaolian", this.cbjl.Text.Trim()),
+                    new SqlParameter("@classname", this.cbclass.Text.Trim()),
+                    new SqlParameter("@enterdate", this.dateTimePicker1.Text),
+                    new SqlParameter("@classhours", classhours),
+                    new SqlParameter("@empnum", Convert.ToInt32(this.txtempnum.Text.Trim())),
+                    new SqlParameter("@remark", this.txtremark.Text.Trim())
+                };
+                bool flag2 = DBHelper.ExecuteNonQuery(CommandType.Text, comm, parms);
                 if (flag2)
                 {
                     MessageBox.Show("教练" + this.cbjl.Text.Trim() + "可以上课了！");
@@ -305,8 +306,8 @@ namespace GymnasiuMag
         private void cbjl_SelectedIndexChanged(object sender, EventArgs e)
         {
             this.cbclass.Items.Clear();
-            string comm = "select classname from empclassinfo where jiaolian='" + this.cbjl.Text.Trim() + "' group by classname";
-            DataTable dataTable = DBHelper.ExecuteDataTable(CommandType.Text, comm, null);
+            string comm = "select classname from empclassinfo where jiaolian=@jiaolian group by classname";
+            DataTable dataTable = DBHelper.ExecuteDataTable(CommandType.Text, comm, new SqlParameter[] { new SqlParameter("@jiaolian", this.cbjl.Text.Trim()) });
             bool flag = dataTable.Rows.Count > 0;
             if (flag)
             {
@@ -327,21 +328,22 @@ namespace GymnasiuMag
             {
                 this.cbclass.Text = "";
             }
+            // Setting the class text raises no SelectedIndexChanged, so the count is taken again here.
+            cbclass_SelectedIndexChanged(sender, e);
         }
 
         private void cbclass_SelectedIndexChanged(object sender, EventArgs e)
         {
             string comm = string.Concat(new string[]
             {
-                "select count(*) from empclassinfo ,empenterclass where empclassinfo.cardno=empenterclass.empcardno and classname='",
-                this.cbclass.Text.Trim(),
-                "' and empenterclass.starttime between '",
+                "select count(*) from empclassinfo ,empenterclass where empclassinfo.cardno=empenterclass.empcardno and classname=@classname",
+                " and empenterclass.starttime between '",
                 DateTime.Now.ToShortDateString().ToString(),
                 " 00:00:00' and '",
                 DateTime.Now.ToShortDateString().ToString(),
                 " 23:59:59'"
             });
-            DataTable dataTable = DBHelper.ExecuteDataTable(CommandType.Text, comm, null);
+            DataTable dataTable = DBHelper.ExecuteDataTable(CommandType.Text, comm, new SqlParameter[] { new SqlParameter("@classname", this.cbclass.Text.Trim()) });
             bool flag = dataTable.Rows.Count > 0;
             if (flag)
             {

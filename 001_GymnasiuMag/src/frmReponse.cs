@@ -119,6 +119,8 @@ namespace GymnasiuMag
                     string backupDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "backup\\";
                     Directory.CreateDirectory(backupDir);
                     openFileDialog1.InitialDirectory = backupDir;
+                    // Cleared first, so a cancel is not taken for the file chosen last time.
+                    openFileDialog1.FileName = "";
                     openFileDialog1.ShowDialog();
 
                     SqlConnection conn = new SqlConnection(ConnString);

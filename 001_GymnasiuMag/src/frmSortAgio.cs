@@ -238,6 +238,10 @@ namespace GymnasiuMag
         //修改折扣
         private void dataGrid1_DoubleClick(object sender, System.EventArgs e)
         {
+            // An unbound or empty grid, or a row remembered from a longer list, has nothing to edit.
+            DataTable shown = dataGrid1.DataSource as DataTable;
+            if (shown == null || inti >= shown.Rows.Count)
+                return;
             // Columns 0, 2 and 3 of the bound table are passed to the editor; that ordering is
             // assumed to hold for every table this grid is bound to.
             frmSortMod mysortmod = new frmSortMod(dataGrid1[inti, 0].ToString(), dataGrid1[inti, 2].ToString(), dataGrid1[inti, 3].ToString());

@@ -50,12 +50,16 @@ namespace GalroRix.SqlConn
 
             adapter.SelectCommand = new SqlCommand(query, conn);
             // Fill would open and close a closed connection by itself. Opening it here means the
-            // explicit Close below is what shuts it.
+            // explicit Close below is what shuts it, also when Fill throws.
             conn.Open();
-
-            adapter.Fill(table);
-
-            conn.Close();
+            try
+            {
+                adapter.Fill(table);
+            }
+            finally
+            {
+                conn.Close();
+            }
             return table;
         }
 
@@ -71,34 +75,38 @@ namespace GalroRix.SqlConn
             // DeriveParameters needs an open connection to query the procedure's parameters, so
             // the connection is opened before it.
             conn.Open();
-
-            SqlCommand cmd = new SqlCommand(proc, conn);
-            //Set the command type: stored procedure.
-            cmd.CommandType = CommandType.StoredProcedure;
-
-            // Load the stored procedure's parameter information into this command.
-            // Note: requires SqlClient data provider version 1.1 or higher
-            SqlCommandBuilder.DeriveParameters(cmd);
-
-            // This count includes the return value slot. A procedure with three inputs gives 4, so
-            // praValue[0..2] are used.
-            Int32 nParameters = cmd.Parameters.Count;
-            // Insert data from the value array to the parameter fields in the stored procedure
-            
-            for (int i = 1; i < nParameters; i++)
+            try
             {
-                // DeriveParameters puts the return value parameter at index 0, so value i-1 fills
-                // parameter i. praValue needs at least Count-1 entries, or indexing throws; extra
-                // entries are ignored. An empty string is sent as database null.
-                if (praValue[i - 1] == "")
-                    cmd.Parameters[i].Value = System.DBNull.Value;
-                else
-                    cmd.Parameters[i].Value = praValue[i - 1];
-            }
-            // The returned row count can be -1 when the procedure sets NOCOUNT ON.
-            Result = cmd.ExecuteNonQuery();
+                SqlCommand cmd = new SqlCommand(proc, conn);
+                //Set the command type: stored procedure.
+                cmd.CommandType = CommandType.StoredProcedure;
 
-            conn.Close();
+                // Load the stored procedure's parameter information into this command.
+                // Note: requires SqlClient data provider version 1.1 or higher
+                SqlCommandBuilder.DeriveParameters(cmd);
+
+                // This count includes the return value slot. A procedure with three inputs gives 4, so
+                // praValue[0..2] are used.
+                Int32 nParameters = cmd.Parameters.Count;
+                // Insert data from the value array to the parameter fields in the stored procedure
+            
+                for (int i = 1; i < nParameters; i++)
+                {
+                    // DeriveParameters puts the return value parameter at index 0, so value i-1 fills
+                    // parameter i. praValue needs at least Count-1 entries, or indexing throws; extra
+                    // entries are ignored. An empty string is sent as database null.
+                    if (praValue[i - 1] == "")
+                        cmd.Parameters[i].Value = System.DBNull.Value;
+                    else
+                        cmd.Parameters[i].Value = praValue[i - 1];
+                }
+                // The returned row count can be -1 when the procedure sets NOCOUNT ON.
+                Result = cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                conn.Close();
+            }
             return Result;
         }
 
@@ -113,33 +121,38 @@ namespace GalroRix.SqlConn
             SqlDataAdapter adapter = new SqlDataAdapter();
             DataTable table = new DataTable();
             conn.Open();
-
-            SqlCommand cmd = new SqlCommand(proc, conn);
-            //Set the command type: stored procedure.
-            cmd.CommandType = CommandType.StoredProcedure;
-
-            // Load the stored procedure's parameter information into this command.
-            // Note: requires SqlClient data provider version 1.1 or higher
-            SqlCommandBuilder.DeriveParameters(cmd);
-
-            Int32 nParameters = cmd.Parameters.Count;
-            // Insert data from the value array to the parameter fields in the stored procedure
-
-            for (int i = 1; i < nParameters; i++)
+            try
             {
-                // Same mapping as in ExecProcedure: index 0 is the return value, so value i-1
-                // fills parameter i, and an empty string is sent as null.
-                if (praValue[i - 1] == "")
-                    cmd.Parameters[i].Value = System.DBNull.Value;
-                else
-                    cmd.Parameters[i].Value = praValue[i - 1];
-            }
+                SqlCommand cmd = new SqlCommand(proc, conn);
+                //Set the command type: stored procedure.
+                cmd.CommandType = CommandType.StoredProcedure;
 
-            adapter.SelectCommand = cmd;
-            // The connection is already open, so Fill leaves it open, and it is closed on the next
-            // line.
-            adapter.Fill(table);
-            conn.Close();
+                // Load the stored procedure's parameter information into this command.
+                // Note: requires SqlClient data provider version 1.1 or higher
+                SqlCommandBuilder.DeriveParameters(cmd);
+
+                Int32 nParameters = cmd.Parameters.Count;
+                // Insert data from the value array to the parameter fields in the stored procedure
+
+                for (int i = 1; i < nParameters; i++)
+                {
+                    // Same mapping as in ExecProcedure: index 0 is the return value, so value i-1
+                    // fills parameter i, and an empty string is sent as null.
+                    if (praValue[i - 1] == "")
+                        cmd.Parameters[i].Value = System.DBNull.Value;
+                    else
+                        cmd.Parameters[i].Value = praValue[i - 1];
+                }
+
+                adapter.SelectCommand = cmd;
+                // The connection is already open, so Fill leaves it open, and it is closed in the
+                // finally block below.
+                adapter.Fill(table);
+            }
+            finally
+            {
+                conn.Close();
+            }
             return table;
         }
     }

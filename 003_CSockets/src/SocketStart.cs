@@ -69,6 +69,8 @@ namespace CSockets
 
             catch (System.Exception)
             {
+                // A port already in use is the caller's to know: it is not listening.
+                throw;
             }
 
         }
@@ -92,6 +94,14 @@ namespace CSockets
             }
             catch (System.Exception)
             {
+                // A client that failed does not end accepting; only a closed listening socket does.
+                try
+                {
+                    MaiSocket.BeginAccept(new System.AsyncCallback(ClinetConnection), null);
+                }
+                catch (System.Exception)
+                {
+                }
             }
         }
 
@@ -126,14 +136,18 @@ namespace CSockets
             try
             {
                 int iRx = socketData.cSocketName.EndReceive(asny);
+                // 0 bytes: the client closed its side, so no more data comes and reading stops.
+                if (iRx == 0)
+                    return;
                 char[] chars = new char[iRx + 1];
-                string strData = new string(chars);
+                int charLen = System.Text.Encoding.UTF8.GetDecoder().GetChars(socketData.dataBuffer, 0, iRx, chars, 0);
+                string strData = new string(chars, 0, charLen);
                 if (strData.Split('|')[0] == "Mes")
                 {
                 }
 
                 // Each read is followed by a new BeginReceive with a new SocketPack and buffer, so
-                // reading continues until an exception ends it.
+                // reading continues until the client closes or an exception ends it.
                 WaiData(socketData.cSocketName, socketData.CID);
                 
             }
@@ -150,6 +164,7 @@ namespace CSockets
                     // sits at index n-1. Writing null instead of removing keeps the later clients'
                     // IDs matching their indexes.
                     ClinetList[socketData.CID - 1] = null;
+                    socketData.cSocketName.Close();
                     m_handler(this, new ClientID(this));
                 }
             }
