@@ -218,20 +218,12 @@ namespace GymnasiuMag
         {
             string comm = "select * from employinfo where respons='私人教练'";
             DataTable dataTable = DBHelper.ExecuteDataTable(CommandType.Text, comm, null);
-            bool flag = dataTable.Rows.Count > 0;
-            if (flag)
+            if (dataTable.Rows.Count > 0)
             {
                 this.cbjl.Text = dataTable.Rows[0]["empname"].ToString();
-                int num = 0;
-                for (;;)
+                for (int num = 0; num < dataTable.Rows.Count; num++)
                 {
-                    bool flag2 = num < dataTable.Rows.Count;
-                    if (!flag2)
-                    {
-                        break;
-                    }
                     this.cbjl.Items.Add(dataTable.Rows[num]["empname"].ToString());
-                    num++;
                 }
             }
             else
@@ -244,20 +236,12 @@ namespace GymnasiuMag
         {
             string comm = "select * from classinfo";
             DataTable dataTable = DBHelper.ExecuteDataTable(CommandType.Text, comm, null);
-            bool flag = dataTable.Rows.Count > 0;
-            if (flag)
+            if (dataTable.Rows.Count > 0)
             {
                 this.cbclass.Text = dataTable.Rows[0]["classname"].ToString();
-                int num = 0;
-                for (;;)
+                for (int num = 0; num < dataTable.Rows.Count; num++)
                 {
-                    bool flag2 = num < dataTable.Rows.Count;
-                    if (!flag2)
-                    {
-                        break;
-                    }
                     this.cbclass.Items.Add(dataTable.Rows[num]["classname"].ToString());
-                    num++;
                 }
             }
             else
@@ -268,8 +252,7 @@ namespace GymnasiuMag
 
         private void btnsure_Click(object sender, EventArgs e)
         {
-            bool flag = this.txtempnum.Text == "0";
-            if (flag)
+            if (this.txtempnum.Text == "0")
             {
                 MessageBox.Show("今天没人来上" + this.cbclass.Text.Trim() + "课");
             }
@@ -291,8 +274,7 @@ namespace GymnasiuMag
                     new SqlParameter("@empnum", Convert.ToInt32(this.txtempnum.Text.Trim())),
                     new SqlParameter("@remark", this.txtremark.Text.Trim())
                 };
-                bool flag2 = DBHelper.ExecuteNonQuery(CommandType.Text, comm, parms);
-                if (flag2)
+                if (DBHelper.ExecuteNonQuery(CommandType.Text, comm, parms))
                 {
                     MessageBox.Show("教练" + this.cbjl.Text.Trim() + "可以上课了！");
                 }
@@ -308,20 +290,12 @@ namespace GymnasiuMag
             this.cbclass.Items.Clear();
             string comm = "select classname from empclassinfo where jiaolian=@jiaolian group by classname";
             DataTable dataTable = DBHelper.ExecuteDataTable(CommandType.Text, comm, new SqlParameter[] { new SqlParameter("@jiaolian", this.cbjl.Text.Trim()) });
-            bool flag = dataTable.Rows.Count > 0;
-            if (flag)
+            if (dataTable.Rows.Count > 0)
             {
                 this.cbclass.Text = dataTable.Rows[0]["classname"].ToString();
-                int num = 0;
-                for (; ; )
+                for (int num = 0; num < dataTable.Rows.Count; num++)
                 {
-                    bool flag2 = num < dataTable.Rows.Count;
-                    if (!flag2)
-                    {
-                        break;
-                    }
                     this.cbclass.Items.Add(dataTable.Rows[num]["classname"].ToString());
-                    num++;
                 }
             }
             else
@@ -334,18 +308,14 @@ namespace GymnasiuMag
 
         private void cbclass_SelectedIndexChanged(object sender, EventArgs e)
         {
-            string comm = string.Concat(new string[]
-            {
-                "select count(*) from empclassinfo ,empenterclass where empclassinfo.cardno=empenterclass.empcardno and classname=@classname",
-                " and empenterclass.starttime between '",
-                DateTime.Now.ToShortDateString().ToString(),
-                " 00:00:00' and '",
-                DateTime.Now.ToShortDateString().ToString(),
-                " 23:59:59'"
-            });
+            string comm = "select count(*) from empclassinfo ,empenterclass where empclassinfo.cardno=empenterclass.empcardno and classname=@classname"
+                + " and empenterclass.starttime between '"
+                + DateTime.Now.ToShortDateString()
+                + " 00:00:00' and '"
+                + DateTime.Now.ToShortDateString()
+                + " 23:59:59'";
             DataTable dataTable = DBHelper.ExecuteDataTable(CommandType.Text, comm, new SqlParameter[] { new SqlParameter("@classname", this.cbclass.Text.Trim()) });
-            bool flag = dataTable.Rows.Count > 0;
-            if (flag)
+            if (dataTable.Rows.Count > 0)
             {
                 this.txtempnum.Text = dataTable.Rows[0][0].ToString();
             }
