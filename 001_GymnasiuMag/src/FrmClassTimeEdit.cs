@@ -27,8 +27,8 @@ namespace GymnasiuMag
         private void btnadd_Click(object sender, EventArgs e)
         {
             // A null id is passed here, while the update button passes the id of the selected row.
-            FrmNewClass class2 = new FrmNewClass(this.btnadd.Text, this.dataGridView1, null);
-            class2.ShowDialog();
+            FrmNewClass frmNewClass = new FrmNewClass(this.btnadd.Text, this.dataGridView1, null);
+            frmNewClass.ShowDialog();
         }
 
         private void btnclose_Click(object sender, EventArgs e)
@@ -91,8 +91,8 @@ namespace GymnasiuMag
             else
             {
                 string id = this.dataGridView1[0, this.dataGridView1.CurrentCell.RowIndex].Value.ToString();
-                FrmNewClass class2 = new FrmNewClass(this.btnupdate.Text, this.dataGridView1, id);
-                class2.ShowDialog();
+                FrmNewClass frmNewClass = new FrmNewClass(this.btnupdate.Text, this.dataGridView1, id);
+                frmNewClass.ShowDialog();
             }
         }
 
@@ -193,68 +193,68 @@ namespace GymnasiuMag
             this.dataGridView1.AllowUserToAddRows = false;
             this.dataGridView1.BackgroundColor = SystemColors.ActiveCaptionText;
             this.dataGridView1.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-            this.dataGridView1.Location = new Point(0x81, 11);
+            this.dataGridView1.Location = new Point(129, 11);
             this.dataGridView1.Name = "dataGridView1";
             this.dataGridView1.RowHeadersVisible = false;
-            this.dataGridView1.RowTemplate.Height = 0x17;
+            this.dataGridView1.RowTemplate.Height = 23;
             this.dataGridView1.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
-            this.dataGridView1.Size = new Size(0x1e8, 0x110);
+            this.dataGridView1.Size = new Size(488, 272);
             this.dataGridView1.TabIndex = 1;
-            this.btnadd.Location = new Point(0x21, 0x5c);
+            this.btnadd.Location = new Point(33, 92);
             this.btnadd.Name = "btnadd";
-            this.btnadd.Size = new Size(0x4b, 0x17);
+            this.btnadd.Size = new Size(75, 23);
             this.btnadd.TabIndex = 2;
             this.btnadd.Text = "增加课程";
             this.btnadd.UseVisualStyleBackColor = true;
             this.btnadd.Click += new EventHandler(this.btnadd_Click);
-            this.btnupdate.Location = new Point(0x21, 0x94);
+            this.btnupdate.Location = new Point(33, 148);
             this.btnupdate.Name = "btnupdate";
-            this.btnupdate.Size = new Size(0x4b, 0x17);
+            this.btnupdate.Size = new Size(75, 23);
             this.btnupdate.TabIndex = 3;
             this.btnupdate.Text = "修改课程";
             this.btnupdate.UseVisualStyleBackColor = true;
             this.btnupdate.Click += new EventHandler(this.btnupdate_Click);
-            this.btndelete.Location = new Point(0x21, 0xcc);
+            this.btndelete.Location = new Point(33, 204);
             this.btndelete.Name = "btndelete";
-            this.btndelete.Size = new Size(0x4b, 0x17);
+            this.btndelete.Size = new Size(75, 23);
             this.btndelete.TabIndex = 4;
             this.btndelete.Text = "删除课程";
             this.btndelete.UseVisualStyleBackColor = true;
             this.btndelete.Click += new EventHandler(this.btndelete_Click);
-            this.btnclose.Location = new Point(0x21, 260);
+            this.btnclose.Location = new Point(33, 260);
             this.btnclose.Name = "btnclose";
-            this.btnclose.Size = new Size(0x4b, 0x17);
+            this.btnclose.Size = new Size(75, 23);
             this.btnclose.TabIndex = 5;
             this.btnclose.Text = "退出";
             this.btnclose.UseVisualStyleBackColor = true;
             this.btnclose.Click += new EventHandler(this.btnclose_Click);
             this.comboBox1.FormattingEnabled = true;
-            this.comboBox1.Location = new Point(0x21, 12);
+            this.comboBox1.Location = new Point(33, 12);
             this.comboBox1.Name = "comboBox1";
-            this.comboBox1.Size = new Size(0x4b, 0x14);
+            this.comboBox1.Size = new Size(75, 20);
             this.comboBox1.TabIndex = 6;
             this.comboBox1.SelectedIndexChanged += new EventHandler(this.comboBox1_SelectedIndexChanged);
             this.comboBox2.FormattingEnabled = true;
-            this.comboBox2.Location = new Point(0x21, 0x33);
+            this.comboBox2.Location = new Point(33, 51);
             this.comboBox2.Name = "comboBox2";
-            this.comboBox2.Size = new Size(0x4b, 0x14);
+            this.comboBox2.Size = new Size(75, 20);
             this.comboBox2.TabIndex = 7;
             this.comboBox2.SelectedIndexChanged += new EventHandler(this.comboBox2_SelectedIndexChanged);
             this.label1.AutoSize = true;
             this.label1.Location = new Point(12, 8);
             this.label1.Name = "label1";
-            this.label1.Size = new Size(0x11, 0x18);
+            this.label1.Size = new Size(17, 24);
             this.label1.TabIndex = 8;
             this.label1.Text = "课\r\n表";
             this.label2.AutoSize = true;
-            this.label2.Location = new Point(12, 0x2f);
+            this.label2.Location = new Point(12, 47);
             this.label2.Name = "label2";
-            this.label2.Size = new Size(0x11, 0x18);
+            this.label2.Size = new Size(17, 24);
             this.label2.TabIndex = 9;
             this.label2.Text = "星\r\n期";
             base.AutoScaleDimensions = new SizeF(6f, 12f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(0x275, 0x129);
+            base.ClientSize = new Size(629, 297);
             base.Controls.Add(this.label2);
             base.Controls.Add(this.label1);
             base.Controls.Add(this.comboBox2);
