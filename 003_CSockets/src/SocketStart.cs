@@ -64,7 +64,7 @@ namespace CSockets
                 IPEndPoint MaiPort = new IPEndPoint(IPAddress.Any, 1680);
                 MaiSocket.Bind(MaiPort);
                 MaiSocket.Listen(100);
-                MaiSocket.BeginAccept(new System.AsyncCallback(ClinetConnection), null);
+                MaiSocket.BeginAccept(new System.AsyncCallback(ClientConnection), null);
             }
 
             catch (System.Exception)
@@ -76,7 +76,7 @@ namespace CSockets
         }
 
         //等待客户端的连接，如果有连接调用此异步方法
-        private void ClinetConnection(System.IAsyncResult asyn)
+        private void ClientConnection(System.IAsyncResult asyn)
         {
             try
             {
@@ -86,18 +86,18 @@ namespace CSockets
 
                 m_handler(this, new ClientID(this));
 
-                WaiData(CSocket, ClientNum);
+                WaitData(CSocket, ClientNum);
 
                 // The next accept is started only after this client is handled, so there is one
                 // pending accept at a time.
-                MaiSocket.BeginAccept(new System.AsyncCallback(ClinetConnection), null);
+                MaiSocket.BeginAccept(new System.AsyncCallback(ClientConnection), null);
             }
             catch (System.Exception)
             {
                 // A client that failed does not end accepting; only a closed listening socket does.
                 try
                 {
-                    MaiSocket.BeginAccept(new System.AsyncCallback(ClinetConnection), null);
+                    MaiSocket.BeginAccept(new System.AsyncCallback(ClientConnection), null);
                 }
                 catch (System.Exception)
                 {
@@ -110,7 +110,7 @@ namespace CSockets
         /// </summary>
         /// <param name="socketData">客户端的Socket</param>
         /// <param name="Num">分配给客户端的ID。</param>
-        private void WaiData(System.Net.Sockets.Socket socketData, int Num)
+        private void WaitData(System.Net.Sockets.Socket socketData, int Num)
         {
             try
             {
@@ -130,12 +130,12 @@ namespace CSockets
 
         #region 具体的收取客户端数据的逻辑
 
-        private void onData(System.IAsyncResult asny)
+        private void onData(System.IAsyncResult asyn)
         {
-            SocketPack socketData = (SocketPack)asny.AsyncState;
+            SocketPack socketData = (SocketPack)asyn.AsyncState;
             try
             {
-                int iRx = socketData.cSocketName.EndReceive(asny);
+                int iRx = socketData.cSocketName.EndReceive(asyn);
                 // 0 bytes: the client closed its side, so no more data comes and reading stops.
                 if (iRx == 0)
                     return;
@@ -148,7 +148,7 @@ namespace CSockets
 
                 // Each read is followed by a new BeginReceive with a new SocketPack and buffer, so
                 // reading continues until the client closes or an exception ends it.
-                WaiData(socketData.cSocketName, socketData.CID);
+                WaitData(socketData.cSocketName, socketData.CID);
                 
             }
             catch (ObjectDisposedException)
@@ -156,9 +156,8 @@ namespace CSockets
             }
             catch (SocketException exc)
             {
-                // 10054 is the Winsock "connection reset by peer" code, raised when the client
-                // closes.
-                if (exc.ErrorCode == 10054)      //关闭客户端之后出现的错误代码，
+                // Connection reset by peer (Winsock 10054), raised when the client closes.
+                if (exc.SocketErrorCode == SocketError.ConnectionReset)      //关闭客户端之后出现的错误代码，
                 {
                     // IDs start at 1 and each client is added right after its increment, so ID n
                     // sits at index n-1. Writing null instead of removing keeps the later clients'
