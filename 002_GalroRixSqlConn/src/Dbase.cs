@@ -35,8 +35,7 @@ namespace GalroRix.SqlConn
 
         private void ConnectDBase(string strConn)
         {
-                string SqlConnection = strConn;
-            conn = new SqlConnection(SqlConnection);
+            conn = new SqlConnection(strConn);
         }
 
         // *******************************
