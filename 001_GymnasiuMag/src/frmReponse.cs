@@ -236,11 +236,10 @@ namespace GymnasiuMag
                     this.Close();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Every failure, including a failed restore, is shown as a connection failure. The
                 // exception text is not displayed.
-                string We = ex.Message;
                 MessageBox.Show("数据库连接失败！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
 		}
