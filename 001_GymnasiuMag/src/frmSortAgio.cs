@@ -163,8 +163,7 @@ namespace GymnasiuMag
                 string ConnString = "Data source=" + User.ServerName + ";Password=" + User.PWD + ";Initial Catalog=2433;Persist Security Info=True; User ID=" + User.UID + ";Initial Catalog=" + User.DataName + "";
                 dBAccess = new DBAccess(ConnString, DBAccess.DataBaseType.SqlDataBase);
                 inti = 0;
-                DataTable mydatatable = new DataTable();
-                mydatatable = dBAccess.CallProc("UP_CardType_GetList", "");
+                DataTable mydatatable = dBAccess.CallProc("UP_CardType_GetList", "");
                 for (int i = 0; i < mydatatable.Rows.Count; i++)
                 {
                     this.comboBox1.Items.Add(mydatatable.Rows[i]["CardTypeName"].ToString().Trim());
@@ -184,13 +183,9 @@ namespace GymnasiuMag
                     return;
                 }
 
-                dtMem = new System.Data.DataTable();
-                dtMemFind = new System.Data.DataTable();
-                dtMem1 = new System.Data.DataTable();
-
-                dtMem = dBAccess.CallProc("UP_SortAgio_GetShow", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString()); ;
-                dtMem1 = dBAccess.CallProc("UP_SortAgio_ShowCase", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString()); ;
-                dtMemFind = dBAccess.CallProc("UP_OddInfo_Show", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString()); ;
+                dtMem = dBAccess.CallProc("UP_SortAgio_GetShow", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString());
+                dtMem1 = dBAccess.CallProc("UP_SortAgio_ShowCase", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString());
+                dtMemFind = dBAccess.CallProc("UP_OddInfo_Show", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString());
 
                 if (dtMem.Rows.Count == 0)
                 {
@@ -202,7 +197,7 @@ namespace GymnasiuMag
                         // Columns 0 to 3 of the ShowCase result are passed in the same order that
                         // the branch below passes card type, category code, category name and
                         // discount.
-                        dBAccess.CallProc("UP_SortAgio_ADD", "", dataGrid1[i, 0].ToString(), dataGrid1[i, 1].ToString(), dataGrid1[i, 2].ToString(), dataGrid1[i, 3].ToString()); ;
+                        dBAccess.CallProc("UP_SortAgio_ADD", "", dataGrid1[i, 0].ToString(), dataGrid1[i, 1].ToString(), dataGrid1[i, 2].ToString(), dataGrid1[i, 3].ToString());
                     }
                 }
                 else if (dtMem1.Rows.Count > dtMem.Rows.Count)
@@ -254,10 +249,6 @@ namespace GymnasiuMag
 
         private void comboBox1_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            dtMem = new System.Data.DataTable();
-            dtMemFind = new System.Data.DataTable();
-            dtMem1 = new System.Data.DataTable();
-
             dtMem = dBAccess.CallProc("UP_SortAgio_GetShow", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString());
             dtMem1 = dBAccess.CallProc("UP_SortAgio_ShowCase", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString());
             dtMemFind = dBAccess.CallProc("UP_OddInfo_Show", "", this.comboBox1.Items[this.comboBox1.SelectedIndex].ToString());
