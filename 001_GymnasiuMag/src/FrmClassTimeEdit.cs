@@ -46,8 +46,8 @@ namespace GymnasiuMag
             {
                 // Column 0 is the hidden id column; it can still be read even though it is not
                 // shown.
-                string str = this.dataGridView1[0, this.dataGridView1.CurrentCell.RowIndex].Value.ToString();
-                string commandText = "delete from classdomess where id=" + Convert.ToInt32(str) + "";
+                string id = this.dataGridView1[0, this.dataGridView1.CurrentCell.RowIndex].Value.ToString();
+                string commandText = "delete from classdomess where id=" + Convert.ToInt32(id) + "";
                 if (DBHelper.ExecuteNonQuery(CommandType.Text, commandText, null))
                 {
                     MessageBox.Show("删除成功！");
